@@ -14,7 +14,7 @@ public static class Utilities
     /// Retrieves the Type from an Expression
     /// </summary>
     /// <returns>The Type from an Expression</returns>
-    public static Type GetTypeFromExpression<T>(Expression<Func<T, object>> expression)
+    public static Type GetTypeFromExpression<T>(this Expression<Func<T, object>> expression)
     {
         // Value-type properties get boxed to object, so the member sits inside a Convert node;
         // reference-type properties reach the member directly.
@@ -38,7 +38,7 @@ public static class Utilities
         return Type.GetTypeCode(GetTypeFromExpression<T>(expression));
     }
 
-    public static string GetPropertyName<T>(Expression<Func<T, object>> expression)
+    public static string GetPropertyName<T>(this Expression<Func<T, object>> expression)
     {
         if (expression.Body.NodeType == ExpressionType.Convert)
         {
