@@ -90,7 +90,7 @@ public static class Utilities
         }
     }
 
-    private static object GetValueChangedFromString(Type dataType, string value, string[] formats)
+    internal static object GetValueChangedFromString(Type dataType, string value, string[] formats)
     {
         if (value == null)
         {
