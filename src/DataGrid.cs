@@ -1092,12 +1092,12 @@ namespace Privivan.Blazor.Components
         #region Keyboard events
 
         [JSInvokable]
-        public void HandleKeyDown(KeyboardEventArgs e)
+        public async Task HandleKeyDown(KeyboardEventArgs e)
         {
             switch (e.Code)
             {
                 case "ArrowUp" or "ArrowDown":
-                    HandleArrowUpAndDownKeyDown(e);
+                    await HandleArrowUpAndDownKeyDown(e);
                     break;
                 case "Delete":
                     HandleDeleteKeyDown(e);
@@ -1120,12 +1120,12 @@ namespace Privivan.Blazor.Components
             }
         }
 
-        private void HandleArrowUpAndDownKeyDown(KeyboardEventArgs e)
+        private async Task HandleArrowUpAndDownKeyDown(KeyboardEventArgs e)
         {
             // Ctrl+arrow reorders the selected rows instead of moving the selection.
             if (e.CtrlKey)
             {
-                MoveItems(e);
+                await MoveItems(e);
                 return;
             }
 
@@ -1214,15 +1214,15 @@ namespace Privivan.Blazor.Components
                 OnDeleteKeyDown.InvokeAsync(SelectedRows);
         }
 
-        private void MoveItems(KeyboardEventArgs e)
+        private async Task MoveItems(KeyboardEventArgs e)
         {
             foreach (var row in selectedRows)
             {
                 if (e.Key == "ArrowUp")
-                    Data.MoveUp(row);
+                    Data = Data.MoveUp(row).ToList();
             }
 
-            UpdateFilterAsync();
+            await UpdateFilterAsync();
         }
 
         #endregion

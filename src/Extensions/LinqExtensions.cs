@@ -106,24 +106,28 @@ namespace Privivan.Blazor.Components.Extensions
         }
 
         /// <summary>
-        /// Walks the sequence two elements at a time. When the second element of a pair equals
-        /// item, it is yielded before the first.
+        /// Yields the same elements with item swapped with the one before it. The sequence is
+        /// unchanged when item is first or absent.
         /// </summary>
         public static IEnumerable<T> MoveUp<T>(this IEnumerable<T> enumerable, T item)
         {
-            var enumerator = enumerable.GetEnumerator();
+            using var enumerator = enumerable.GetEnumerator();
+            if (!enumerator.MoveNext())
+                yield break;
+
+            // The previous element is held back one step, so that item can be yielded before it.
+            var previous = enumerator.Current;
             while (enumerator.MoveNext())
             {
-                var previous = enumerator.Current;
-                var hasNext = enumerator.MoveNext();
-                if (hasNext)
-                    if (enumerator.Current.Equals(item))
-                    {
-                        Console.WriteLine("enumerator.Current.Equals(item)");
-                        yield return enumerator.Current;
-                    }
+                if (enumerator.Current.Equals(item))
+                {
+                    yield return enumerator.Current;
+                    continue;
+                }
                 yield return previous;
+                previous = enumerator.Current;
             }
+            yield return previous;
         }
     }
 }
