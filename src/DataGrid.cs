@@ -269,6 +269,9 @@ namespace Privivan.Blazor.Components
                 SortColumnId = column.Id;
                 SortDirection = column.DefaultSortDirection;
                 SortColumn = Utilities.GetPropertyName(column.PropertyExpression);
+                // The columns register after the first filter, so the data is filtered again to
+                // show it in the default order, locally or through the remote provider.
+                _ = FilterAsync(cts.Token);
             }
         }
 
