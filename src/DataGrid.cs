@@ -389,10 +389,11 @@ namespace Privivan.Blazor.Components
                 {
                     // In remote mode each column holds at most one filter, keyed by property name.
                     // A rule that has become invalid or has no value removes that column's entry
-                    // instead of leaving a stale one.
+                    // instead of leaving a stale one. A rule with no column has no entry.
                     if (!item.IsValid)
                     {
-                        _remoteFilters.Remove(item.Column.PropertyName);
+                        if (item.Column != null)
+                            _remoteFilters.Remove(item.Column.PropertyName);
                         continue;
                     }
                     var values = GetValue(item);

@@ -67,9 +67,8 @@ namespace Privivan.Blazor.Components
         /// <param name="args">Valeur du champ d'input.</param>
         private void HandleValueChanged(ChangeEventArgs args)
         {
-            // The value is kept as the raw input object, typically a string, even for number
-            // inputs.
-            FilterRule.Value = args.Value;
+            // The typed text is parsed to the column's type, as the inline filters do.
+            FilterRule.Value = Utilities.GetValueChangedFromString(FilterRule.DataType, args.Value as string, FilterRule.Formats);
 
             // Bound to oninput, so this refreshes the modal on every keystroke.
             Modal.Refresh();
@@ -135,9 +134,7 @@ namespace Privivan.Blazor.Components
                 {
                     builder.OpenElement(25, "input");
                     builder.AddAttribute(26, "id", "value-" + FilterRule.Id);
-                    // Value is dereferenced without a null check, so it must be initialized before
-                    // a condition is set.
-                    builder.AddAttribute(27, "value", FilterRule.Value.ToString());
+                    builder.AddAttribute(27, "value", FilterRule.Value?.ToString());
                     builder.AddAttribute(28, "type", "number");
                     builder.AddAttribute(29, "class", "border-bottom-dark");
                     builder.AddAttribute(30, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, HandleValueChanged));
@@ -148,7 +145,7 @@ namespace Privivan.Blazor.Components
                 {
                     builder.OpenElement(32, "input");
                     builder.AddAttribute(33, "id", "value-" + FilterRule.Id);
-                    builder.AddAttribute(34, "value", FilterRule.Value.ToString());
+                    builder.AddAttribute(34, "value", FilterRule.Value?.ToString());
                     builder.AddAttribute(35, "type", "text");
                     builder.AddAttribute(36, "class", "border-bottom-dark");
                     builder.AddAttribute(37, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, HandleValueChanged));

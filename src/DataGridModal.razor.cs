@@ -25,6 +25,11 @@ namespace Privivan.Blazor.Components
         }
         public void Show()
         {
+            // Annuler drops every rule: the blank one is given again.
+            if (Datagrid.FilterRules.Count == 0)
+            {
+                HandlePlusButtonClick();
+            }
             _isVisible = true;
             StateHasChanged();
         }
