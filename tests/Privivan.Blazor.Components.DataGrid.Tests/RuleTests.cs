@@ -1,4 +1,5 @@
 using System.Linq.Expressions;
+using Privivan.Blazor.Components.Extensions;
 using Privivan.Blazor.Components.Filters;
 using Xunit;
 
@@ -81,5 +82,15 @@ public class RuleTests
         Assert.Equal(new DateTime(2024, 2, 3), Utilities.GetValueChangedFromString(typeof(DateTime), "03/02/2024", null));
         Assert.Equal(new DateTime(2024, 2, 3), Utilities.GetValueChangedFromString(typeof(DateTime), "2024-02-03", new[] { "yyyy-MM-dd" }));
         Assert.Null(Utilities.GetValueChangedFromString(typeof(DateTime), "03/02/2024", new[] { "yyyy-MM-dd" }));
+    }
+
+    [Fact]
+    public void Move_up_swaps_the_item_with_the_one_before_it()
+    {
+        var items = new[] { "a", "b", "c", "d" };
+
+        Assert.Equal(new[] { "a", "c", "b", "d" }, items.MoveUp("c"));
+        Assert.Equal(items, items.MoveUp("a"));
+        Assert.Equal(items, items.MoveUp("z"));
     }
 }
