@@ -22,7 +22,7 @@ namespace Privivan.Blazor.Components
         /// Evénement déclenché lorsque la valeur "condition" change.
         /// </summary>
         [Parameter]
-        public EventCallback<Condition> OperationChanged { get; set; }
+        public EventCallback<Condition?> OperationChanged { get; set; }
 
         /// <summary>
         /// Dictionnaire regroupant les valeurs du SelectBox.
@@ -56,8 +56,9 @@ namespace Privivan.Blazor.Components
             if (OperationChanged.HasDelegate)
             {
                 // The select's value is the condition's integer, converted back to the enum here.
-                // This must stay in sync with the integer values written on each option.
-                await OperationChanged.InvokeAsync((Condition)Convert.ToInt32(args.Value));
+                // This must stay in sync with the integer values written on each option. The blank
+                // option sends an empty value, which clears the condition.
+                await OperationChanged.InvokeAsync(int.TryParse(args.Value as string, out var value) ? (Condition)value : null);
             }
         }
 

@@ -34,7 +34,7 @@ namespace Privivan.Blazor.Components
         /// Modifier l'opérateur du filtre change.
         /// </summary>
         /// <param name="condition">La condition du pipeline de filtre.</param>
-        private void HandleOperatorSelect(Condition condition)
+        private void HandleOperatorSelect(Condition? condition)
         {
             FilterRule.Condition = condition;
         }
@@ -43,21 +43,23 @@ namespace Privivan.Blazor.Components
         /// Changer des colonnes non masquées pour permettre l'utilisation du filtre.
         /// </summary>
         /// <param name="args">Changement sur la colonne.</param>
-        /// <exception cref="Exception">Lève une erreur si la colonne est null ou non défini.</exception>
         private void HandleColumnChanged(ChangeEventArgs args)
         {
             // Option values are column Ids rendered as strings, so the comparison is made on the
             // Guid's string form.
             FilterRule.Column = Columns.FirstOrDefault(c => c.Id.ToString() == (string)args.Value);
 
-            // No column with the selected Id means the list changed or the blank option was
-            // picked, and this throws.
-            if (FilterRule.Column
-
-                is null) throw new Exception("La colonne ne peut être null");
-            // Setting the data type is what makes the operator picker appear on the next render.
-            // The condition is not reset and may no longer fit the new type.
-            FilterRule.DataType = FilterRule.Column.PropertyExpression.GetTypeFromExpression<T>();
+            // No column with the selected Id means the blank option was picked: the column and
+            // its type are cleared. Setting the data type is what makes the operator picker
+            // appear on the next render. A new type clears the condition and the value, which
+            // may not fit it.
+            var dataType = FilterRule.Column?.PropertyExpression.GetTypeFromExpression<T>();
+            if (dataType != FilterRule.DataType)
+            {
+                FilterRule.Condition = null;
+                FilterRule.Value = null;
+            }
+            FilterRule.DataType = dataType;
 
         }
 
@@ -91,7 +93,8 @@ namespace Privivan.Blazor.Components
             builder.AddAttribute(8, "required");
             builder.OpenElement(9, "option");
             builder.CloseElement();
-            foreach (var column in Columns)
+            // A column with only a template has no property, so no type to filter on.
+            foreach (var column in Columns.Where(c => c.PropertyExpression != null))
             {
                 builder.OpenElement(10, "option");
                 builder.AddAttribute(11, "value", column.Id);
@@ -115,7 +118,7 @@ namespace Privivan.Blazor.Components
                 builder.AddAttribute(19, "class", "input-group");
                 builder.OpenComponent<DataGridFilterOperator<T>>(20);
                 builder.AddAttribute(21, "Rule", FilterRule);
-                builder.AddAttribute(22, "OperationChanged", EventCallback.Factory.Create<Condition>(this, HandleOperatorSelect));
+                builder.AddAttribute(22, "OperationChanged", EventCallback.Factory.Create<Condition?>(this, HandleOperatorSelect));
                 builder.CloseComponent();
                 builder.CloseElement();
             }

@@ -187,9 +187,9 @@ namespace Privivan.Blazor.Components
                 SortDirection = DefaultSortDirection;
 
             // This reads Options without a null check, so inline filters require the cascading
-            // DataGridOptions. The filter's data type comes from PropertyExpression, so filterable
-            // columns need one.
-            if (Options.InlineFilters)
+            // DataGridOptions. The filter's data type comes from PropertyExpression, so a column
+            // with only a template gets no rule.
+            if (Options.InlineFilters && PropertyExpression != null)
             {
                 FilterRule<T> filter = new FilterRule<T>
                 {
@@ -210,8 +210,8 @@ namespace Privivan.Blazor.Components
                 else
                     ApplyDefaultFilter(filter);
 
-                // Every column gets one rule when inline filters are on, whether or not
-                // IsFilterable is set.
+                // Every column with a PropertyExpression gets one rule when inline filters are on,
+                // whether or not IsFilterable is set.
                 DataGrid.FilterRules.Add(filter);
 
             }
