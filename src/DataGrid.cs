@@ -515,7 +515,7 @@ namespace Privivan.Blazor.Components
                 }
                 else if (typeof(IEnumerable<>).MakeGenericType(item.DataType).IsAssignableFrom(value?.GetType()))
                 {
-                    var values1 = value as IEnumerable<object>;
+                    var values1 = ((System.Collections.IEnumerable)value).Cast<object>();
                     if (values1.Count() != 2)
                         return null;
 

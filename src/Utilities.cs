@@ -135,11 +135,17 @@ public static class Utilities
             case TypeCode.UInt32:
             case TypeCode.Int64:
                 {
-                    // Parsed as long and then narrowed; a value outside the target range makes
-                    // ChangeType throw rather than return null.
+                    // Parsed as long and then narrowed; a value outside the target range gives null,
+                    // as text that does not parse does.
                     if (long.TryParse(value, out var longValue))
                     {
-                        return Convert.ChangeType(longValue, dataType);
+                        try
+                        {
+                            return Convert.ChangeType(longValue, dataType);
+                        }
+                        catch (OverflowException)
+                        {
+                        }
                     }
                     break;
                 }

@@ -64,6 +64,7 @@ public class RuleTests
     [Theory]
     [InlineData(typeof(int), "42", 42)]
     [InlineData(typeof(int), "4x", null)]
+    [InlineData(typeof(byte), "300", null)]
     [InlineData(typeof(decimal), "2,5", 2.5)]
     [InlineData(typeof(bool), "true", true)]
     [InlineData(typeof(char), "ab", null)]
