@@ -898,14 +898,15 @@ namespace Privivan.Blazor.Components
                 bool hasChanged = false;
 
                 // The walk follows display order and flips OnRange at each end row, so the range
-                // is inclusive whichever end comes first. Rows are added without notifying, and a
-                // single change event is raised after the loop.
+                // is inclusive whichever end comes first; when both ends are the same row, the
+                // range is that row. Rows are added without notifying, and a single change event
+                // is raised after the loop.
                 foreach (var item in EnumerableSortedData())
                 {
                     if (item == lastSelected || item == currentSelected)
                     {
                         AddSelectedRow(item, false);
-                        OnRange = !OnRange;
+                        OnRange = !OnRange && lastSelected != currentSelected;
                         hasChanged = true;
                     }
                     else if (OnRange)

@@ -82,11 +82,11 @@ namespace Privivan.Blazor.Components.Filters
             {
                 var value = propertyInfo.GetValue(instance);
                 if (value is null) return false;
-                // Diacritics are removed from the property value only, so a search term that
-                // contains accents can fail to match.
+                // Diacritics are removed from both the property value and the term, so "zoé" and
+                // "zoe" both match "Zoé".
                 return value.ToString()
                             .RemoveDiacritics()
-                            .Contains(term, StringComparison.InvariantCultureIgnoreCase);
+                            .Contains(term.RemoveDiacritics(), StringComparison.InvariantCultureIgnoreCase);
             });
         }
     }

@@ -31,6 +31,7 @@ public class RuleTests
         Assert.Equal(new[] { "Béa" }, result["Bruno"]);
 
         Assert.Equal(new[] { "André", "Alice" }, Shape(new SearchFilter<Person>().Filter(Data(), "ANNE"))["Anne"]);
+        Assert.Equal(new[] { "André" }, Shape(new SearchFilter<Person>().Filter(Data(), "andré"))["Anne"]);
         var data = Data();
         Assert.Same(data, new SearchFilter<Person>().Filter(data, ""));
     }
