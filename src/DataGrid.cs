@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace Privivan.Blazor.Components
 {
-    public class DataGrid<T> : ComponentBase where T : class
+    public class DataGrid<T> : ComponentBase, IDisposable where T : class
     {
 
         #region static field
@@ -41,6 +41,7 @@ namespace Privivan.Blazor.Components
         private (Expression, ParameterExpression) filterExpression;
         private bool _overlayHidden = true;
         private bool _lockRefresh;
+        private DotNetObjectReference<DataGrid<T>> interopReference;
 
         #region Timer
         private Timer _refreshTimer;
@@ -115,7 +116,8 @@ namespace Privivan.Blazor.Components
 
         /// <summary>
         /// Number of pages over top-level rows only, because sortedData is grouped by parent and
-        /// detail rows are not counted. This is a ceiling division: 25 rows at 10 per page gives 2
+        /// detail rows are not counted; in remote mode sortedData holds one page, so the
+        /// provider's total is counted. This is a ceiling division: 25 rows at 10 per page gives 2
         /// remainder 5, so 3 pages. It returns 1 when no page size is set yet or nothing has been
         /// filtered.
         /// </summary>
@@ -125,7 +127,7 @@ namespace Privivan.Blazor.Components
             {
                 if (ItemsPerPage == 0 || sortedData == null) return 1;
 
-                int totalItemCount = sortedData.Count;
+                int totalItemCount = Options.RemoteFiltering ? ItemsCount : sortedData.Count;
                 int result = totalItemCount / ItemsPerPage;
                 if (totalItemCount % ItemsPerPage != 0) result++;
 
@@ -187,7 +189,7 @@ namespace Privivan.Blazor.Components
 
         protected async override Task OnInitializedAsync()
         {
-            var interopReference = DotNetObjectReference.Create(this);
+            interopReference = DotNetObjectReference.Create(this);
             (JS as IJSInProcessRuntime)!.InvokeVoid("SetDataGridDotNetReference", interopReference);
 
             // The first entry in the ItemsPerPage option is the initial page size. With no
@@ -245,6 +247,15 @@ namespace Privivan.Blazor.Components
             {
                 StartRefreshTimer();
             }
+        }
+
+        /// <summary>
+        /// A removed grid stops its refresh timer and releases its interop reference.
+        /// </summary>
+        public void Dispose()
+        {
+            StopRefreshTimer();
+            interopReference?.Dispose();
         }
 
         #region public methods
@@ -422,6 +433,22 @@ namespace Privivan.Blazor.Components
         }
 
         #endregion
+
+        /// <summary>
+        /// UpdateFilterAsync for the timers, whose callbacks come on another thread: it runs on the
+        /// renderer's dispatcher, and an error goes to the renderer rather than out of the timer.
+        /// </summary>
+        internal async Task UpdateFilterFromTimerAsync()
+        {
+            try
+            {
+                await InvokeAsync(UpdateFilterAsync);
+            }
+            catch (Exception exception)
+            {
+                await DispatchExceptionAsync(exception);
+            }
+        }
 
         private List<Expression> FilterRuleExpressions(out ParameterExpression parameterExpression)
         {
@@ -761,10 +788,12 @@ namespace Privivan.Blazor.Components
         public async Task GoToPage(int number)
         {
             // Out-of-range page numbers and the current page are ignored. The pagination component
-            // is told about the new page before rendering.
+            // is told about the new page before rendering. Its PageChanged finds the page already
+            // set, so in remote mode the page is asked of the provider here.
             if (number < 1 || number > PageCount || number == pageNumber) return;
             pageNumber = number;
             if (Options != null) await Options.PaginationHandle.GoToPage(pageNumber);
+            if (Options.RemoteFiltering) await FilterAsync(cts.Token);
             StateHasChanged();
         }
 
@@ -1262,11 +1291,11 @@ namespace Privivan.Blazor.Components
 
         /// <summary>
         /// The timer callback runs on a thread pool thread. It refreshes through UpdateFilterAsync,
-        /// which does nothing while LockRefresh is in effect.
+        /// on the renderer's dispatcher, which does nothing while LockRefresh is in effect.
         /// </summary>
         private async void RefreshDataGrid(object? state)
         {
-            await UpdateFilterAsync();
+            await UpdateFilterFromTimerAsync();
         }
 
         /// <summary>

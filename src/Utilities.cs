@@ -84,9 +84,9 @@ public static class Utilities
         }
         else
         {
-            // Remote filtering is debounced: every change restarts one shared timer, so only the
-            // last change within the timeout reaches the server.
-            StartRefreshFilterTimer(DataGrid.UpdateFilterAsync, column, DataGrid.Options.RemoteFilteringMillisecondTimeout);
+            // Remote filtering is debounced: every change restarts one shared timer, so the changes
+            // made within the timeout reach the server together.
+            StartRefreshFilterTimer(DataGrid.UpdateFilterFromTimerAsync, column, DataGrid.Options.RemoteFilteringMillisecondTimeout);
         }
     }
 
@@ -191,20 +191,26 @@ public static class Utilities
 
     private static readonly object _syncRoot = new object();
     /// <summary>
-    /// The timer is static, so every grid shares it; restarting keeps the state of the first call,
-    /// not this one.
+    /// The changes that wait for the timer: the update of their grid and the column to tell when
+    /// it ends.
+    /// </summary>
+    private static readonly List<(Func<Task> Callback, IDataGridColumn Column)> _pendingFilters = new();
+
+    /// <summary>
+    /// The timer is static, so every grid shares it; each call is kept until the timer fires.
     /// </summary>
     private static void StartRefreshFilterTimer(Func<Task> callback, IDataGridColumn column, int millisecondTimeout)
     {
         lock (_syncRoot)
         {
+            _pendingFilters.Add((callback, column));
             if (IsTimerRunning())
             {
                 _refreshFilterTimer.Change(millisecondTimeout, Timeout.Infinite);
             }
             else
             {
-                _refreshFilterTimer = new Timer(RefreshFilterTimerCallbackAsync, (callback, column), millisecondTimeout, Timeout.Infinite);
+                _refreshFilterTimer = new Timer(RefreshFilterTimerCallbackAsync, null, millisecondTimeout, Timeout.Infinite);
             }
         }
     }
@@ -226,8 +232,8 @@ public static class Utilities
     }
 
     /// <summary>
-    /// async void because Timer needs a void callback; an exception from callback is not caught
-    /// here.
+    /// async void because Timer needs a void callback; the grid's update hands its own errors to
+    /// the renderer.
     /// </summary>
     private static async void RefreshFilterTimerCallbackAsync(object state)
     {
@@ -235,11 +241,19 @@ public static class Utilities
         // altering this one.
         StopRefreshFilterTimer();
 
-        var (callback, column) = ((Func<Task>, IDataGridColumn))state;
+        (Func<Task> Callback, IDataGridColumn Column)[] pending;
+        lock (_syncRoot)
+        {
+            pending = _pendingFilters.ToArray();
+            _pendingFilters.Clear();
+        }
 
-        await callback();
+        // Each grid is updated once, with all its changes, then each changed column is told.
+        foreach (var callback in pending.Select(p => p.Callback).Distinct())
+            await callback();
 
-        column.OnFilterEnd();
+        foreach (var column in pending.Select(p => p.Column).Distinct())
+            column.OnFilterEnd();
     }
 
     private static bool IsTimerRunning() => _refreshFilterTimer != null;

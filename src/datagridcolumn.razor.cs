@@ -239,7 +239,9 @@ namespace Privivan.Blazor.Components
         {
             if (FilterEnd.HasDelegate)
             {
-                _ = FilterEnd.InvokeAsync();
+                // The remote filter's timer calls this from another thread, so the callback is
+                // run on the renderer's dispatcher.
+                _ = InvokeAsync(FilterEnd.InvokeAsync);
             }
         }
 
