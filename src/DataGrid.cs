@@ -841,7 +841,9 @@ namespace Privivan.Blazor.Components
 
                 previousSearch = currentSearch;
 
-                return Task.Factory.StartNew(async () =>
+                // The filter starts after this handler has returned, so the loader shows first. It
+                // runs on the renderer's dispatcher, and the returned task ends with it.
+                return Task.Factory.StartNew(() => InvokeAsync(async () =>
                 {
                     await FilterAsync(cts.Token);
 
@@ -849,7 +851,7 @@ namespace Privivan.Blazor.Components
                     StateHasChanged();
                     return;
 
-                }, cts.Token);
+                }), cts.Token).Unwrap();
             }
             else
             {

@@ -63,6 +63,7 @@ namespace Privivan.Blazor.Components
             // ColumnStyle tolerates a null column. Only Right alignment produces a style; every
             // other alignment yields an empty style attribute.
             builder.AddAttribute(3, "style", ColumnStyle(Column));
+            builder.AddMultipleAttributes(23, AdditionalAttributes);
 
             // With the default tooltip disabled, content is written straight into the div. The
             // precedence is the detail template (only on detail rows), then the template, then the

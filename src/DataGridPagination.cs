@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace Privivan.Blazor.Components;
-public class DataGridPagination : ComponentBase
+public class DataGridPagination : ComponentBase, IDisposable
 {
     private int pageCount = 0;
 
@@ -85,6 +85,15 @@ public class DataGridPagination : ComponentBase
         }
     }
 
+    /// <summary>
+    /// The options may outlive this component, so their handle lets go of it.
+    /// </summary>
+    public void Dispose()
+    {
+        if (Options != null)
+            Options.PaginationHandle.GoToPageHandle -= GoToPage;
+    }
+
     public async Task GoToPage(int number)
     {
         if (number< 1 || number>pageCount) return;
@@ -129,8 +138,8 @@ public class DataGridPagination : ComponentBase
         int tmpDiv = (ToOdd(MaxPaginationElement) - 1) / 2;
 
         // The leading ellipsis always takes slot 2, so page 1 stays visible. It appears once the
-        // window would start past page 1.
-        if (PageNumber - tmpDiv > 1)
+        // window would start past page 2, so that it stands for at least page 2.
+        if (PageNumber - tmpDiv > 2)
         {
             return 2;
         }
@@ -155,7 +164,7 @@ public class DataGridPagination : ComponentBase
             }
             else
             {
-                return PageNumber - tmpDiv + 1;
+                return PageNumber - tmpDiv;
             }
         }
 
@@ -170,9 +179,10 @@ public class DataGridPagination : ComponentBase
 
         int tmpDiv = (ToOdd(MaxPaginationElement) - 1) / 2;
 
-        // The trailing ellipsis appears only when more than half a window of pages follows the
-        // current one; near the start it sits right after the first MaxPaginationElement pages.
-        if (pageCount - PageNumber > tmpDiv)
+        // The trailing ellipsis appears only when a page lies between the window and the last
+        // page; it sits right after the window, which near the start is the first
+        // MaxPaginationElement pages.
+        if (pageCount - PageNumber > tmpDiv + 1)
         {
             if (MaxPaginationElement - tmpDiv + 1 > PageNumber)
             {
@@ -180,7 +190,7 @@ public class DataGridPagination : ComponentBase
             }
             else
             {
-                return PageNumber + tmpDiv;
+                return PageNumber + tmpDiv + 1;
             }
         }
 

@@ -95,8 +95,7 @@ namespace Privivan.Blazor.Components.Extensions
             var position = 0;   
             foreach (var e in data)
             {
-                // e.Equals throws NullReferenceException when an element before the match is null.
-                if (e.Equals(item))
+                if (Equals(e, item))
                     return position;
                 else
                     position++;
@@ -119,7 +118,7 @@ namespace Privivan.Blazor.Components.Extensions
             var previous = enumerator.Current;
             while (enumerator.MoveNext())
             {
-                if (enumerator.Current.Equals(item))
+                if (Equals(enumerator.Current, item))
                 {
                     yield return enumerator.Current;
                     continue;
