@@ -18,9 +18,11 @@ namespace Privivan.Blazor.Components.Filters
                 return collection;
 
             // Splitting on spaces treats each word as its own term. A row matches if any property
-            // contains any one term.
+            // contains any one term. The terms lose their accents here, once, as the values do.
             var searchTerms = searchSequence
-                .Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                .Split(' ', StringSplitOptions.RemoveEmptyEntries)
+                .Select(term => term.RemoveDiacritics())
+                .ToArray();
 
             if (searchTerms == null || searchTerms.Length == 0) return collection;
 
@@ -82,11 +84,11 @@ namespace Privivan.Blazor.Components.Filters
             {
                 var value = propertyInfo.GetValue(instance);
                 if (value is null) return false;
-                // Diacritics are removed from both the property value and the term, so "zoé" and
+                // Diacritics are removed from the property value, as from the terms, so "zoé" and
                 // "zoe" both match "Zoé".
                 return value.ToString()
                             .RemoveDiacritics()
-                            .Contains(term.RemoveDiacritics(), StringComparison.InvariantCultureIgnoreCase);
+                            .Contains(term, StringComparison.InvariantCultureIgnoreCase);
             });
         }
     }
