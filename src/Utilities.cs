@@ -55,17 +55,16 @@ public static class Utilities
         }
     }
 
-    public static async Task HandleFilterRuleValueChangedAsync<T>(DataGrid<T> DataGrid, DataGridColumn<T> column, ChangeEventArgs args)
+    public static async Task HandleFilterRuleValueChangedAsync<T>(DataGrid<T> dataGrid, DataGridColumn<T> column, ChangeEventArgs args)
         where T : class
     {
-        var filterRule = DataGrid.FilterRules.First(c => c.Column == column);
+        var filterRule = dataGrid.FilterRules.First(c => c.Column == column);
 
         var valueType = args.Value?.GetType();
-        var nullableType = valueType;
 
         // Input arriving as text for a non-string column is parsed into the column type; parsing
         // that fails leaves the value null.
-        if (valueType != filterRule.DataType && nullableType == typeof(string))
+        if (valueType != filterRule.DataType && valueType == typeof(string))
         {
             filterRule.Value = GetValueChangedFromString(filterRule.DataType, args.Value as string, filterRule.Formats);
         }
@@ -76,9 +75,9 @@ public static class Utilities
 
         column.OnFilterStart();
 
-        if (!DataGrid.Options.RemoteFiltering)
+        if (!dataGrid.Options.RemoteFiltering)
         {
-            await DataGrid.UpdateFilterAsync();
+            await dataGrid.UpdateFilterAsync();
             column.OnFilterEnd();
 
         }
@@ -86,7 +85,7 @@ public static class Utilities
         {
             // Remote filtering is debounced: every change restarts one shared timer, so the changes
             // made within the timeout reach the server together.
-            StartRefreshFilterTimer(DataGrid.UpdateFilterFromTimerAsync, column, DataGrid.Options.RemoteFilteringMillisecondTimeout);
+            StartRefreshFilterTimer(dataGrid.UpdateFilterFromTimerAsync, column, dataGrid.Options.RemoteFilteringMillisecondTimeout);
         }
     }
 
