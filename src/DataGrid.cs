@@ -466,7 +466,7 @@ namespace Privivan.Blazor.Components
                 if (valueExpressions == null)
                     continue;
 
-                Expression? tmpExpression = item.Condition switch
+                Expression? ruleExpression = item.Condition switch
                 {
                     Condition.Equal => Expression.Equal(columnMemberExpression, valueExpressions[0]),
                     Condition.LessThan => Expression.LessThan(columnMemberExpression, valueExpressions[0]),
@@ -480,8 +480,8 @@ namespace Privivan.Blazor.Components
                     Condition.EndsWith => EndsWithExpression(columnMemberExpression, valueExpressions[0]),
                     _ => null,
                 };
-                if (tmpExpression != null)
-                    expressions.Add(tmpExpression);
+                if (ruleExpression != null)
+                    expressions.Add(ruleExpression);
             }
             return expressions;
         }
@@ -542,12 +542,12 @@ namespace Privivan.Blazor.Components
                 }
                 else if (typeof(IEnumerable<>).MakeGenericType(item.DataType).IsAssignableFrom(value?.GetType()))
                 {
-                    var values1 = ((System.Collections.IEnumerable)value).Cast<object>();
-                    if (values1.Count() != 2)
+                    var sequence = ((System.Collections.IEnumerable)value).Cast<object>();
+                    if (sequence.Count() != 2)
                         return null;
 
-                    minValue = values1.ElementAt(0);
-                    maxValue = values1.ElementAt(1);
+                    minValue = sequence.ElementAt(0);
+                    maxValue = sequence.ElementAt(1);
                 }
                 else
                 {
@@ -619,7 +619,7 @@ namespace Privivan.Blazor.Components
             {
                 object minMaxValue;
                 var enumValues = Enum.GetValues(dataType);
-                minMaxValue = enumValues.GetValue(index == 0 ? 0 : enumValues.Length - 1);
+                minMaxValue = enumValues.GetValue(index == MinDefaultIndex ? 0 : enumValues.Length - 1);
                 SetupDataTypeDefaultCache(dataType);
                 TypeDefaultValues[dataType][index] = minMaxValue;
                 return minMaxValue;
@@ -632,7 +632,7 @@ namespace Privivan.Blazor.Components
                 // null.
                 if (dataType.IsValueType)
                 {
-                    var minMaxValue = GetValueTypeMinMaxValue(dataType, index == 0 ? "MinValue" : "MaxValue");
+                    var minMaxValue = GetValueTypeMinMaxValue(dataType, index == MinDefaultIndex ? "MinValue" : "MaxValue");
                     SetupDataTypeDefaultCache(dataType);
                     TypeDefaultValues[dataType][index] = minMaxValue;
                     return minMaxValue;
@@ -669,8 +669,7 @@ namespace Privivan.Blazor.Components
         {
             if (concat is null)
             {
-                concat = item;
-                return concat;
+                return item;
             }
 
             return Expression.AndAlso(item, concat);
@@ -899,7 +898,7 @@ namespace Privivan.Blazor.Components
 
         internal void SelectRow(MouseEventArgs evt, T row, bool checkbox = false)
         {
-            bool OnRange = false;
+            bool onRange = false;
 
             // The previous and current rows are tracked so that Shift-click can select the range
             // between them.
@@ -928,7 +927,7 @@ namespace Privivan.Blazor.Components
 
                 bool hasChanged = false;
 
-                // The walk follows display order and flips OnRange at each end row, so the range
+                // The walk follows display order and flips onRange at each end row, so the range
                 // is inclusive whichever end comes first; when both ends are the same row, the
                 // range is that row. Rows are added without notifying, and a single change event
                 // is raised after the loop.
@@ -937,10 +936,10 @@ namespace Privivan.Blazor.Components
                     if (item == lastSelected || item == currentSelected)
                     {
                         AddSelectedRow(item, false);
-                        OnRange = !OnRange && lastSelected != currentSelected;
+                        onRange = !onRange && lastSelected != currentSelected;
                         hasChanged = true;
                     }
-                    else if (OnRange)
+                    else if (onRange)
                     {
                         AddSelectedRow(item, false);
                         hasChanged = true;
