@@ -1414,7 +1414,7 @@ namespace Privivan.Blazor.Components
                     if (PlusButtonTemplate != null)
                         builder.AddContent(26, PlusButtonTemplate);
                     else
-                        builder.AddMarkupContent(27, "<div class=\"btn btn-square btn-ok btn-plus\"><svg xmlns=\"http: //www.w3.org/2000/svg\" viewBox=\"0 0 448 512\"><path d=\"M416 208H272V64c0-17.67-14.33-32-32-32h-32c-17.67 0-32 14.33-32 32v144H32c-17.67 0-32 14.33-32 32v32c0 17.67 14.33 32 32 32h144v144c0 17.67 14.33 32 32 32h32c17.670 0 32-14.33 32-32V304h144c17.67 0 32-14.33 32-32v-32c0-17.67-14.33-32-32-32z\"></path></svg></div>".Replace("17.670", "17.67"));
+                        builder.AddMarkupContent(27, "<div class=\"btn btn-square btn-ok btn-plus\"><svg xmlns=\"http: //www.w3.org/2000/svg\" viewBox=\"0 0 448 512\"><path d=\"M416 208H272V64c0-17.67-14.33-32-32-32h-32c-17.67 0-32 14.33-32 32v144H32c-17.67 0-32 14.33-32 32v32c0 17.67 14.33 32 32 32h144v144c0 17.67 14.33 32 32 32h32c17.67 0 32-14.33 32-32V304h144c17.67 0 32-14.33 32-32v-32c0-17.67-14.33-32-32-32z\"></path></svg></div>");
                     builder.CloseElement();
                 }
 
