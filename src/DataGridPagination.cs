@@ -54,8 +54,8 @@ public class DataGridPagination : ComponentBase, IDisposable
             // this parameter was left at zero.
             if (MaxPaginationElement == 0)
             {
-                if (Options?.MaxPaginationElement != 0)
-                    MaxPaginationElement = (int)Options?.MaxPaginationElement;
+                if (Options.MaxPaginationElement != 0)
+                    MaxPaginationElement = Options.MaxPaginationElement;
             }
         }
     }
@@ -135,11 +135,11 @@ public class DataGridPagination : ComponentBase, IDisposable
 
         // Half the window around the current page, rounded down after forcing an odd size, e.g. 5
         // or 4 both give 2.
-        int tmpDiv = (ToOdd(MaxPaginationElement) - 1) / 2;
+        int halfWindow = (ToOdd(MaxPaginationElement) - 1) / 2;
 
         // The leading ellipsis always takes slot 2, so page 1 stays visible. It appears once the
         // window would start past page 2, so that it stands for at least page 2.
-        if (PageNumber - tmpDiv > 2)
+        if (PageNumber - halfWindow > 2)
         {
             return 2;
         }
@@ -151,20 +151,20 @@ public class DataGridPagination : ComponentBase, IDisposable
     {
         if (MaxPaginationElement == 0) return -1;
 
-        int tmpDiv = (ToOdd(MaxPaginationElement) - 1) / 2;
+        int halfWindow = (ToOdd(MaxPaginationElement) - 1) / 2;
 
         // Slots strictly between the start and this end are hidden. Near the end of the list the
         // window is pinned so the last MaxPaginationElement pages stay shown, e.g. 20 pages, max
         // 5, on page 19 gives 16.
-        if (PageNumber > tmpDiv)
+        if (PageNumber > halfWindow)
         {
-            if (pageCount - PageNumber < MaxPaginationElement - tmpDiv)
+            if (pageCount - PageNumber < MaxPaginationElement - halfWindow)
             {
                 return pageCount - MaxPaginationElement + 1;
             }
             else
             {
-                return PageNumber - tmpDiv;
+                return PageNumber - halfWindow;
             }
         }
 
@@ -177,20 +177,20 @@ public class DataGridPagination : ComponentBase, IDisposable
     {
         if (MaxPaginationElement == 0) return -1;
 
-        int tmpDiv = (ToOdd(MaxPaginationElement) - 1) / 2;
+        int halfWindow = (ToOdd(MaxPaginationElement) - 1) / 2;
 
         // The trailing ellipsis appears only when a page lies between the window and the last
         // page; it sits right after the window, which near the start is the first
         // MaxPaginationElement pages.
-        if (pageCount - PageNumber > tmpDiv + 1)
+        if (pageCount - PageNumber > halfWindow + 1)
         {
-            if (MaxPaginationElement - tmpDiv + 1 > PageNumber)
+            if (MaxPaginationElement - halfWindow + 1 > PageNumber)
             {
                 return MaxPaginationElement + 1;
             }
             else
             {
-                return PageNumber + tmpDiv + 1;
+                return PageNumber + halfWindow + 1;
             }
         }
 
@@ -201,9 +201,9 @@ public class DataGridPagination : ComponentBase, IDisposable
     {
         if (MaxPaginationElement == 0) return -1;
 
-        int tmpDiv = (ToOdd(MaxPaginationElement) - 1) / 2;
+        int halfWindow = (ToOdd(MaxPaginationElement) - 1) / 2;
 
-        if (pageCount - PageNumber > tmpDiv)
+        if (pageCount - PageNumber > halfWindow)
         {
             // The end is exclusive, so the last page is always rendered.
             return pageCount;
