@@ -179,62 +179,62 @@ public class DataGridRow<T> : ComponentBase, IDisposable where T : class
     {
         __builder.OpenComponent<CascadingValue<DataGridRow<T>>>(0);
         __builder.AddAttribute(1, "Value", this);
-        __builder.AddAttribute(2, "ChildContent", (RenderFragment)(__builder2 =>
+        __builder.AddAttribute(2, "ChildContent", (RenderFragment)(rowBuilder =>
         {
-            __builder2.OpenElement(3, "div");
-            __builder2.AddAttribute(4, "class", "datagrid-row" + CssClass);
-            __builder2.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs evt) => SelectRow(evt)));
-            __builder2.AddAttribute(6, "ondblclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleDblClick));
-            __builder2.AddMultipleAttributes(7, AdditionalAttributes);
+            rowBuilder.OpenElement(3, "div");
+            rowBuilder.AddAttribute(4, "class", "datagrid-row" + CssClass);
+            rowBuilder.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs evt) => SelectRow(evt)));
+            rowBuilder.AddAttribute(6, "ondblclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleDblClick));
+            rowBuilder.AddMultipleAttributes(7, AdditionalAttributes);
 
             if (Options.ShowSelectBoxes || Options.ShowDetailSelectBoxes)
             {
                 if (!Options.DisableRowSelection)
                 {
-                    __builder2.OpenElement(8, "div");
-                    __builder2.AddAttribute(9, "class", "datagrid-cell checkbox-cell");
+                    rowBuilder.OpenElement(8, "div");
+                    rowBuilder.AddAttribute(9, "class", "datagrid-cell checkbox-cell");
 
                     // The checkbox cell is still emitted when only the other row kind shows boxes,
                     // keeping columns aligned between master and detail rows.
                     if ((!IsDetail && Options.ShowSelectBoxes) || (IsDetail && Options.ShowDetailSelectBoxes))
                     {
-                        __builder2.OpenElement(10, "input");
-                        __builder2.AddAttribute(11, "type", "checkbox");
-                        __builder2.AddAttribute(12, "class", "custom-checkbox");
-                        __builder2.AddAttribute(13, "id", RowData.GetHashCode());
-                        __builder2.AddAttribute(14, "checked", Selected);
-                        __builder2.AddAttribute(15, "disabled", Disabled);
-                        __builder2.AddAttribute(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs evt) => SelectRow(evt, true)));
+                        rowBuilder.OpenElement(10, "input");
+                        rowBuilder.AddAttribute(11, "type", "checkbox");
+                        rowBuilder.AddAttribute(12, "class", "custom-checkbox");
+                        rowBuilder.AddAttribute(13, "id", RowData.GetHashCode());
+                        rowBuilder.AddAttribute(14, "checked", Selected);
+                        rowBuilder.AddAttribute(15, "disabled", Disabled);
+                        rowBuilder.AddAttribute(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs evt) => SelectRow(evt, true)));
                         // Stops the checkbox click from reaching the row's own onclick, which
                         // would otherwise handle the selection a second time.
-                        __builder2.AddEventStopPropagationAttribute(17, "onclick", true);
-                        __builder2.CloseElement();
-                        __builder2.AddMarkupContent(18, "\r\n                    ");
-                        __builder2.OpenElement(19, "label");
-                        __builder2.AddAttribute(20, "for", RowData.GetHashCode());
-                        __builder2.CloseElement();
+                        rowBuilder.AddEventStopPropagationAttribute(17, "onclick", true);
+                        rowBuilder.CloseElement();
+                        rowBuilder.AddMarkupContent(18, "\r\n                    ");
+                        rowBuilder.OpenElement(19, "label");
+                        rowBuilder.AddAttribute(20, "for", RowData.GetHashCode());
+                        rowBuilder.CloseElement();
                     }
 
-                    __builder2.CloseElement();
+                    rowBuilder.CloseElement();
                 }
             }
 
             foreach (var column in Columns.Where(x => x != null && x.IsVisible))
             {
-                __builder2.OpenComponent<DataGridCell<T>>(21);
-                __builder2.AddAttribute(22, "RowData", RowData);
-                __builder2.AddAttribute(23, "Column", column);
-                __builder2.AddAttribute(24, "IsDetail", IsDetail);
-                __builder2.CloseComponent();
+                rowBuilder.OpenComponent<DataGridCell<T>>(21);
+                rowBuilder.AddAttribute(22, "RowData", RowData);
+                rowBuilder.AddAttribute(23, "Column", column);
+                rowBuilder.AddAttribute(24, "IsDetail", IsDetail);
+                rowBuilder.CloseComponent();
             }
 
             // Empty trailing cell that matches the extra column of an extended grid.
             if (Options.IsExtended)
             {
-                __builder2.AddMarkupContent(25, "<div class=\"datagrid-cell\"></div>");
+                rowBuilder.AddMarkupContent(25, "<div class=\"datagrid-cell\"></div>");
             }
 
-            __builder2.CloseElement();
+            rowBuilder.CloseElement();
         }));
         __builder.CloseComponent();
     }
